@@ -179,9 +179,15 @@ namespace GadLaun
                 Utility.SetData("option", "rememberpoint", chkRemember.IsChecked == false ? "0" : "1");
                 Utility.SetData("option", "topmost", chkTopmost.IsChecked == false ? "0" : "1");
 
-                // 色設定
-                Utility.SetData("option", "color", Utility.colorProps[cmbBackColor.SelectedIndex].Name);
-                Utility.SetData("option", "fore", Utility.colorProps[cmbForeColor.SelectedIndex].Name);
+                // 色設定（未選択なら保存済みの値をそのまま残す）
+                if (cmbBackColor.SelectedIndex >= 0)
+                {
+                    Utility.SetData("option", "color", Utility.colorProps[cmbBackColor.SelectedIndex].Name);
+                }
+                if (cmbForeColor.SelectedIndex >= 0)
+                {
+                    Utility.SetData("option", "fore", Utility.colorProps[cmbForeColor.SelectedIndex].Name);
+                }
 
                 // リストサイズ
                 ListBoxItem lbi;

@@ -151,11 +151,9 @@ namespace GadLaun
                         strLoadColor = Utility.GetData(strSection, "color");
                         #region "色"
                         iNo = 0;
-                        // The saved background colour is only preselected when both "color" and
-                        // "sizetocontent" hold a value. Otherwise the ComboBox stays at -1, and
-                        // saving then writes "Blue".
-                        if ((null != strLoadColor && "" != strLoadColor)
-                            && (null != strLoadSize && "" != strLoadSize))
+                        // The saved background colour is preselected when "color" holds a value.
+                        // Otherwise the ComboBox stays at -1, and saving then writes "Blue".
+                        if (null != strLoadColor && "" != strLoadColor)
                         {
                             // Count every entry, nulls included, so that iNo stays equal to the
                             // position in Utility.colorProps, which is also the ItemsSource of
